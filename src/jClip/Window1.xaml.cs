@@ -118,6 +118,10 @@ namespace jClip
                     }
                     userSavedSearchesPath = userFolder + "\\" + UserSavedSearchesFile;
                     videoPlayerTemplatePath = userFolder + "\\" + VideoPlayerTemplatefile;
+                    if (!File.Exists(videoPlayerTemplatePath) && File.Exists(VideoPlayerTemplatefile))
+                    {
+                        File.Copy(VideoPlayerTemplatefile, videoPlayerTemplatePath, true);
+                    }
                 }
                 else
                 {
@@ -228,6 +232,35 @@ namespace jClip
             }
             Activate();
             this.Cursor = Cursors.Arrow;
+        }
+
+        private void FinishAppStartup()
+        {
+            itunes.OnDatabaseChangedEvent += itunes_OnDatabaseChangedEvent;
+            itunes.OnPlayerPlayEvent += itunes_OnPlayerPlayEvent;
+            itunes.OnPlayerPlayingTrackChangedEvent += itunes_OnPlayerPlayingTrackChangedEvent;
+            itunes.OnUserInterfaceEnabledEvent += itunes_OnUserInterfaceEnabledEvent;
+            itunes.OnCOMCallsEnabledEvent += itunes_OnCOMCallsEnabledEvent;
+            itunes.OnCOMCallsDisabledEvent += itunes_OnCOMCallsDisabledEvent;
+            itunes.OnQuittingEvent += itunes_OnQuittingEvent;
+            itunes.OnSoundVolumeChangedEvent += itunes_OnSoundVolumeChangedEvent;
+            CloseSplashScreen();
+            ChangeTracks();
+        }
+
+        private void jWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            if (itunes != null)
+            {
+                itunes.OnDatabaseChangedEvent -= itunes_OnDatabaseChangedEvent;
+                itunes.OnPlayerPlayEvent -= itunes_OnPlayerPlayEvent;
+                itunes.OnPlayerPlayingTrackChangedEvent -= itunes_OnPlayerPlayingTrackChangedEvent;
+                itunes.OnUserInterfaceEnabledEvent -= itunes_OnUserInterfaceEnabledEvent;
+                itunes.OnCOMCallsEnabledEvent -= itunes_OnCOMCallsEnabledEvent;
+                itunes.OnCOMCallsDisabledEvent -= itunes_OnCOMCallsDisabledEvent;
+                itunes.OnQuittingEvent -= itunes_OnQuittingEvent;
+                itunes.OnSoundVolumeChangedEvent -= itunes_OnSoundVolumeChangedEvent;
+            }
         }
 
         private static XmlReader CreateSafeReader(Stream stream)
@@ -795,6 +828,7 @@ namespace jClip
             SetArtworkStates();
             SetSettings();
             SetAbout();
+            PopulatedMenusYet = true;
         }
 
         private void jWindow_MouseRightButtonDown(object sender, MouseButtonEventArgs e)

@@ -69,11 +69,11 @@ namespace jClip
         {
             jRectangle.Fill = fill;
 
-            // On dark fills the close glyph is drawn white once opacity reaches 0.65, otherwise
-            // black.
+            // On dark fills the close glyph is drawn white once opacity reaches 0.75, as in
+            // CheckBlackCase, otherwise black.
             if (fill.Color == Brushes.Black.Color || fill.Color == Brushes.Navy.Color || fill.Color == Brushes.Blue.Color || fill.Color == Brushes.Maroon.Color)
             {
-                if (parentWindow.jCState.saveSearchWindowOpacity >= 0.65)
+                if (parentWindow.jCState.saveSearchWindowOpacity >= 0.75)
                 {
                     rectClose.Stroke = rectClose1.Stroke = rectClose2.Stroke = Brushes.White;
                     return;

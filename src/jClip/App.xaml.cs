@@ -1,0 +1,9 @@
+using System;
+using System.Windows;
+
+namespace jClip
+{
+    public partial class App : Application
+    {
+    }
+}
