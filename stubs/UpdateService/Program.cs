@@ -18,7 +18,7 @@ namespace UpdateService
         {
             string prefix = args.Length > 0 ? args[0] : "http://localhost:8731/";
             string latestVersion = args.Length > 1 ? args[1] : "2.1.0.0";
-            string downloadUrl = args.Length > 2 ? args[2] : "http://localhost:8731/download/jClip-" + latestVersion + ".zip";
+            string downloadUrl = args.Length > 2 ? args[2] : prefix + "download/jClip-" + latestVersion + ".zip";
             Start(prefix, latestVersion, downloadUrl);
             Console.WriteLine("Update service stand-in at " + prefix + ", latest version " + latestVersion + ". Press Enter to stop.");
             Console.ReadLine();
