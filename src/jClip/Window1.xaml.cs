@@ -1688,7 +1688,10 @@ namespace jClip
                                 {
                                     iconFile = "icon_myspace.png";
                                 }
-                                iconFile = "icon_globe.png";
+                                else if (!siteName.Contains("google"))
+                                {
+                                    iconFile = "icon_globe.png";
+                                }
                                 iconBitmap.UriSource = new Uri(iconFile, UriKind.RelativeOrAbsolute);
                                 iconBitmap.EndInit();
                                 icon.Source = iconBitmap;

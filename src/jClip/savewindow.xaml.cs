@@ -232,7 +232,6 @@ namespace jClip
 
                 GridViewColumn gvc3 = new GridViewColumn();
                 gvc3.CellTemplate = this.Resources["LinkCell"] as DataTemplate;
-                gvc3.DisplayMemberBinding = new Binding("MyLink");
                 GridViewColumnHeader jLinkHeader = new GridViewColumnHeader();
                 jLinkHeader.Content = "Link";
                 jLinkHeader.Tag = "Link";
@@ -484,8 +483,8 @@ namespace jClip
                             // The search text joins fields with " + ", e.g. artist "A" and track
                             // "B" give "A + B"; included keywords from the search state are
                             // appended the same way.
-                            words += " + " + jat.Track;
-                            videoPlayerArtistTrack += " | " + jat.Track;
+                            words += (words != string.Empty ? " + " : string.Empty) + jat.Track;
+                            videoPlayerArtistTrack += (videoPlayerArtistTrack != string.Empty ? " | " : string.Empty) + jat.Track;
                         }
                         if (jat.MyLink != string.Empty)
                         {
