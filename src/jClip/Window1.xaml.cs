@@ -2541,7 +2541,7 @@ namespace jClip
                         keywordItem.Header = keyword.word;
                         keywordItem.Tag = keyword.word;
                         keywordItem.StaysOpenOnClick = true;
-                        keywordItem.Click += new RoutedEventHandler(buttonSearchLyrics);
+                        keywordItem.Click += new RoutedEventHandler(buttonSearchKeywords);
                         jSearchKeywordsMenu.Items.Add(keywordItem);
                     }
                 }
@@ -2623,7 +2623,7 @@ namespace jClip
             }
         }
 
-        private void buttonSearchLyrics(object sender, RoutedEventArgs e)
+        private void buttonSearchKeywords(object sender, RoutedEventArgs e)
         {
             if (jCSearchState == null)
             {

@@ -460,7 +460,7 @@ namespace jClip
             {
                 try
                 {
-                    List<string> quoted_keywords = new List<string>();
+                    List<string> searchNames = new List<string>();
                     string words = string.Empty;
                     string link = string.Empty;
 
@@ -473,13 +473,13 @@ namespace jClip
 
                         if (jat.Artist != string.Empty)
                         {
-                            quoted_keywords.Add(jat.Artist);
+                            searchNames.Add(jat.Artist);
                             words = jat.Artist;
                             videoPlayerArtistTrack = jat.Artist;
                         }
                         if (jat.Track != string.Empty)
                         {
-                            quoted_keywords.Add(jat.Track);
+                            searchNames.Add(jat.Track);
                             // The search text joins fields with " + ", e.g. artist "A" and track
                             // "B" give "A + B"; included keywords from the search state are
                             // appended the same way.
@@ -504,7 +504,7 @@ namespace jClip
                         }
                     }
 
-                    parentWindow.PerformSearch(SaveWebMenu, words, quoted_keywords, link);
+                    parentWindow.PerformSearch(SaveWebMenu, words, searchNames, link);
 
                     if (button == 0 && link != null && link != string.Empty)
                     {
@@ -560,18 +560,18 @@ namespace jClip
         {
             try
             {
-                artistTrackEntry jat = new artistTrackEntry();
-                jat.Owner = this;
-                jat.Title += " - Add new entry";
+                artistTrackEntry entryDialog = new artistTrackEntry();
+                entryDialog.Owner = this;
+                entryDialog.Title += " - Add new entry";
 
                 // Fields are stored exactly as typed, empty ones included; the new entry is
                 // appended at the end.
-                if (jat.ShowDialog() == true)
+                if (entryDialog.ShowDialog() == true)
                 {
                     jArtistTrack a = new jArtistTrack();
-                    a.Artist = jat.tbArtist.Text;
-                    a.Track = jat.tbTrack.Text;
-                    a.MyLink = jat.tbLink.Text;
+                    a.Artist = entryDialog.tbArtist.Text;
+                    a.Track = entryDialog.tbTrack.Text;
+                    a.MyLink = entryDialog.tbLink.Text;
                     parentWindow.jCSavedSearches.savedSearches.Add(a);
 
                     DisplayNewArtistTrack(a);
@@ -604,9 +604,9 @@ namespace jClip
                 {
                     if (lvSearches.SelectedItem != null)
                     {
-                        artistTrackEntry myjat = new artistTrackEntry();
-                        myjat.Owner = this;
-                        myjat.Title += " - Edit existing entry";
+                        artistTrackEntry entryDialog = new artistTrackEntry();
+                        entryDialog.Owner = this;
+                        entryDialog.Title += " - Edit existing entry";
 
                         jArtistTrack jat = lvSearches.SelectedItem as jArtistTrack;
 
@@ -614,18 +614,18 @@ namespace jClip
                         // dialog's own defaults.
                         if (jat.Artist != string.Empty)
                         {
-                            myjat.tbArtist.Text = jat.Artist;
+                            entryDialog.tbArtist.Text = jat.Artist;
                         }
                         if (jat.Track != string.Empty)
                         {
-                            myjat.tbTrack.Text = jat.Track;
+                            entryDialog.tbTrack.Text = jat.Track;
                         }
                         if (jat.MyLink != string.Empty)
                         {
-                            myjat.tbLink.Text = jat.MyLink;
+                            entryDialog.tbLink.Text = jat.MyLink;
                         }
 
-                        if (myjat.ShowDialog() == true)
+                        if (entryDialog.ShowDialog() == true)
                         {
                             int myIndex = lvSearches.SelectedIndex;
                             ArrayList arraySearches = new ArrayList();
@@ -638,9 +638,9 @@ namespace jClip
                                 if (jat.Artist == a.Artist && jat.Track == a.Track && jat.MyLink == a.MyLink)
                                 {
                                     jArtistTrack newA = new jArtistTrack();
-                                    newA.Artist = myjat.tbArtist.Text;
-                                    newA.Track = myjat.tbTrack.Text;
-                                    newA.MyLink = myjat.tbLink.Text;
+                                    newA.Artist = entryDialog.tbArtist.Text;
+                                    newA.Track = entryDialog.tbTrack.Text;
+                                    newA.MyLink = entryDialog.tbLink.Text;
                                     arraySearches.Add(newA);
                                 }
                                 else
@@ -720,27 +720,27 @@ namespace jClip
                 {
                     if (lvSearches.SelectedItem != null)
                     {
-                        artistTrackEntry myjat = new artistTrackEntry();
-                        myjat.Owner = this;
-                        myjat.Title += " - Add link to existing entry";
+                        artistTrackEntry entryDialog = new artistTrackEntry();
+                        entryDialog.Owner = this;
+                        entryDialog.Title += " - Add link to existing entry";
 
                         jArtistTrack jat = lvSearches.SelectedItem as jArtistTrack;
 
                         if (jat.Artist != string.Empty)
                         {
-                            myjat.tbArtist.Text = jat.Artist;
+                            entryDialog.tbArtist.Text = jat.Artist;
                         }
                         if (jat.Track != string.Empty)
                         {
-                            myjat.tbTrack.Text = jat.Track;
+                            entryDialog.tbTrack.Text = jat.Track;
                         }
                         if (Clipboard.ContainsText(System.Windows.TextDataFormat.Text))
                         {
                             string str = Clipboard.GetText(System.Windows.TextDataFormat.Text);
                             if (str.StartsWith("http://", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                myjat.tbLink.Text = Clipboard.GetText(System.Windows.TextDataFormat.Text);
-                                myjat.tbLink.Foreground = Brushes.OrangeRed;
+                                entryDialog.tbLink.Text = Clipboard.GetText(System.Windows.TextDataFormat.Text);
+                                entryDialog.tbLink.Foreground = Brushes.OrangeRed;
                             }
                             else
                             {
@@ -754,7 +754,7 @@ namespace jClip
                         }
 
 
-                        if (myjat.ShowDialog() == true)
+                        if (entryDialog.ShowDialog() == true)
                         {
                             int myIndex = lvSearches.SelectedIndex;
                             ArrayList arraySearches = new ArrayList();
@@ -767,9 +767,9 @@ namespace jClip
                                 if (jat.Artist == a.Artist && jat.Track == a.Track)
                                 {
                                     jArtistTrack newA = new jArtistTrack();
-                                    newA.Artist = myjat.tbArtist.Text;
-                                    newA.Track = myjat.tbTrack.Text;
-                                    newA.MyLink = myjat.tbLink.Text;
+                                    newA.Artist = entryDialog.tbArtist.Text;
+                                    newA.Track = entryDialog.tbTrack.Text;
+                                    newA.MyLink = entryDialog.tbLink.Text;
                                     arraySearches.Add(newA);
                                 }
                                 else

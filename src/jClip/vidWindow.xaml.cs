@@ -47,7 +47,7 @@ namespace jClip {
                 videoPlayerHTM = templatefile.Replace(".htm", "_.htm");
                 // Throws when videostring is shorter than 11 characters; the catch below reports
                 // it in a message box.
-                string s11 = videostring.Substring(videostring.Length - 11);
+                string videoId = videostring.Substring(videostring.Length - 11);
                 fi = new FileInfo(templatefile);
                 if (fi != null && fi.Exists) {
                     string[] lines = File.ReadAllLines(templatefile, System.Text.Encoding.UTF8);
@@ -58,7 +58,7 @@ namespace jClip {
                         // placeholder on that line is. With no such line the copy is written
                         // unchanged.
                         if (lines[i].Contains("00000000000")) {
-                            lines[i] = (lines[i].Replace("00000000000", s11));
+                            lines[i] = (lines[i].Replace("00000000000", videoId));
                             found = true;
                         }
                         else {
