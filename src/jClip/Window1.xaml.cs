@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -319,7 +318,7 @@ namespace jClip
                 lbjClip.Foreground = jCState.solidColorFore;
                 jRectangle.Fill = jCState.solidColorBack;
                 CheckBlackCase();
-                slVolume.Value = (double)Convert.ToInt32(jCState.volume);
+                slVolume.Value = Convert.ToInt32(jCState.volume);
                 if (jCState.volumeDisplay == DisplayInfo.Hide)
                 {
                     slVolume.Visibility = Visibility.Hidden;
@@ -1549,7 +1548,7 @@ namespace jClip
             }
             try
             {
-                foreach (object item in (IEnumerable)webMenu.Items)
+                foreach (object item in webMenu.Items)
                 {
                     object linkObject = null;
                     if (item is MenuItem)
@@ -1927,18 +1926,18 @@ namespace jClip
             {
                 if (miniPlayer)
                 {
-                    Top = (double)(itunesTop + jCState.fromTopDeltaMini);
+                    Top = itunesTop + jCState.fromTopDeltaMini;
                     if (itunesWidth > jCState.minTrackWidthMini)
                     {
                         widthOffset = jCState.widthDeltaMini;
                     }
-                    this.Width = (double)jCState.minimumItunesWidth;
+                    this.Width = jCState.minimumItunesWidth;
                 }
                 else
                 {
-                    Top = (double)(itunesTop + jCState.fromTopDelta);
+                    Top = itunesTop + jCState.fromTopDelta;
                     fittedWidth = (itunesWidth - jCState.itunesWindowYIntercept) / jCState.itunesWindowSlope;
-                    this.Width = (double)(Convert.ToInt32(fittedWidth) - jCState.widthDelta);
+                    this.Width = Convert.ToInt32(fittedWidth) - jCState.widthDelta;
                 }
             }
             catch
@@ -2017,7 +2016,7 @@ namespace jClip
                         jColorMenu.Items.Add(colorMenuItem);
                     }
                 }
-                foreach (MenuItem menuItem in (IEnumerable)jColorMenu.Items)
+                foreach (MenuItem menuItem in jColorMenu.Items)
                 {
                     SolidColorBrush brush = (SolidColorBrush)menuItem.Tag;
                     if (jCState.solidColorBack.Color == brush.Color)
@@ -2268,7 +2267,7 @@ namespace jClip
             {
                 if (itunes != null && itunesReady)
                 {
-                    jCState.volume = Convert.ToDouble(itunes.SoundVolume);
+                    jCState.volume = itunes.SoundVolume;
                 }
             }
             catch
@@ -2400,7 +2399,7 @@ namespace jClip
             {
                 if (itunes != null && itunesReady)
                 {
-                    slVolume.Value = jCState.volume = Convert.ToDouble(itunes.SoundVolume);
+                    slVolume.Value = jCState.volume = itunes.SoundVolume;
                 }
             }
             catch
@@ -2414,11 +2413,11 @@ namespace jClip
         {
             try
             {
-                if (jCState.volume == Convert.ToDouble(newVolume))
+                if (jCState.volume == newVolume)
                 {
                     return;
                 }
-                jCState.volume = Convert.ToDouble(newVolume);
+                jCState.volume = newVolume;
                 setiTunesVolumeCallback volumeCallback = new setiTunesVolumeCallback(UpdateVolumeFromiTunes);
                 this.Dispatcher.Invoke(DispatcherPriority.Normal, volumeCallback);
             }
@@ -2546,7 +2545,7 @@ namespace jClip
                     }
                 }
                 int index = 0;
-                foreach (MenuItem siteItem in (IEnumerable)jSearchSitesMenu.Items)
+                foreach (MenuItem siteItem in jSearchSitesMenu.Items)
                 {
                     jClipSearchSite site = jCSearchState.searchSites[index++];
                     if (site.userPreference == IncludeInfo.Include)
@@ -2559,7 +2558,7 @@ namespace jClip
                     }
                 }
                 index = 0;
-                foreach (MenuItem keywordItem in (IEnumerable)jSearchKeywordsMenu.Items)
+                foreach (MenuItem keywordItem in jSearchKeywordsMenu.Items)
                 {
                     jClipKeyword keyword = jCSearchState.searchKeywords[index++];
                     if (keyword.userPreference == IncludeInfo.Include)

@@ -58,7 +58,7 @@ namespace jClip {
                         // placeholder on that line is. With no such line the copy is written
                         // unchanged.
                         if (lines[i].Contains("00000000000")) {
-                            lines[i] = (lines[i].Replace("00000000000", videoId));
+                            lines[i] = lines[i].Replace("00000000000", videoId);
                             found = true;
                         }
                         else {
@@ -69,7 +69,7 @@ namespace jClip {
                 }
             }
             catch (Exception ex) {
-                System.Windows.MessageBox.Show(ex.Message, global::jClip.Properties.Resources.jClipMsg, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show(ex.Message, Properties.Resources.jClipMsg, MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
         }
 
@@ -85,7 +85,7 @@ namespace jClip {
                 web.SetUrl(videoPlayerHTM);
             }
             catch (Exception ex) {
-                System.Windows.MessageBox.Show(ex.Message, global::jClip.Properties.Resources.jClipMsg, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show(ex.Message, Properties.Resources.jClipMsg, MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
         }
 
