@@ -200,8 +200,7 @@ namespace jClip
                 itunes = new iTunesAppClass();
                 if (itunes != null)
                 {
-                    bool versionOk = false;
-                    versionOk = itunes.CheckVersion(iTunesCOM_major_version, iTunesCOM_minor_version);
+                    bool versionOk = itunes.CheckVersion(iTunesCOM_major_version, iTunesCOM_minor_version);
                     if (!versionOk)
                     {
                         CloseSplashScreen();
@@ -475,8 +474,7 @@ namespace jClip
                 Process[] processes = Process.GetProcessesByName(jCState.itunesClassName);
                 if (processes.Length > 0)
                 {
-                    Process itunesProcess = processes[0];
-                    itunesIntPtr = itunesProcess.MainWindowHandle;
+                    itunesIntPtr = processes[0].MainWindowHandle;
                     if (!RunjClipDetachedMode)
                     {
                         WindowInteropHelper helper = new WindowInteropHelper(this);
@@ -511,14 +509,12 @@ namespace jClip
                 Process[] bootProcesses = Process.GetProcessesByName("jClipBoot");
                 if (bootProcesses.Length > 0)
                 {
-                    Process bootProcess = bootProcesses[0];
-                    User32.PostMessage(bootProcess.MainWindowHandle, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+                    User32.PostMessage(bootProcesses[0].MainWindowHandle, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
                 }
                 Process[] bootV2Processes = Process.GetProcessesByName("jClipBootV2");
                 if (bootV2Processes.Length > 0)
                 {
-                    Process bootV2Process = bootV2Processes[0];
-                    User32.PostMessage(bootV2Process.MainWindowHandle, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+                    User32.PostMessage(bootV2Processes[0].MainWindowHandle, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
                 }
             }
             catch (Exception ex)
@@ -714,16 +710,14 @@ namespace jClip
         {
             try
             {
-                setSaveStateCallback saveCallback = new setSaveStateCallback(SavejState);
-                this.Dispatcher.Invoke(DispatcherPriority.Normal, saveCallback);
+                this.Dispatcher.Invoke(DispatcherPriority.Normal, new setSaveStateCallback(SavejState));
             }
             catch
             {
             }
             try
             {
-                setCloseJClipCallback closeCallback = new setCloseJClipCallback(jClose);
-                this.Dispatcher.BeginInvoke(DispatcherPriority.Send, closeCallback);
+                this.Dispatcher.BeginInvoke(DispatcherPriority.Send, new setCloseJClipCallback(jClose));
             }
             catch
             {
@@ -2256,8 +2250,7 @@ namespace jClip
                 jCState.radioStationName = radioName;
                 try
                 {
-                    setTrackInfoCallback trackInfoCallback = new setTrackInfoCallback(setTrackInfo);
-                    this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, trackInfoCallback);
+                    this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new setTrackInfoCallback(setTrackInfo));
                 }
                 catch
                 {
@@ -2418,8 +2411,7 @@ namespace jClip
                     return;
                 }
                 jCState.volume = newVolume;
-                setiTunesVolumeCallback volumeCallback = new setiTunesVolumeCallback(UpdateVolumeFromiTunes);
-                this.Dispatcher.Invoke(DispatcherPriority.Normal, volumeCallback);
+                this.Dispatcher.Invoke(DispatcherPriority.Normal, new setiTunesVolumeCallback(UpdateVolumeFromiTunes));
             }
             catch
             {
